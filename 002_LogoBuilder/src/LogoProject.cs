@@ -58,6 +58,16 @@ namespace LogoBuilder
 			get { return Width == 0 && Height == 0; }
 		}
 
+		public int Area
+		{
+			get { return Width * Height; }
+		}
+
+		public double AspectRatio
+		{
+			get { return Width / (double)Height; }
+		}
+
 		public override string ToString() {
 			return string.Format("{0}x{1}x{2}", Width, Height, ColorDepth);
 		}
@@ -162,7 +172,7 @@ namespace LogoBuilder
 					}
 				}
 			} catch (Exception ex) {
-				DialogResult res = MessageBox.Show(dialogOwner, ExceptionTool.GetExceptionMessage(ex),
+				DialogResult res = MessageBox.Show(dialogOwner, ExceptionHelper.GetExceptionMessage(ex),
 					rLoc.GetString("strLogoLoadError") ?? "Sizes load error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
@@ -384,9 +394,9 @@ namespace LogoBuilder
 				// binary blocks.
 				if (!ignoredSizes.Contains(blockLength) && dialogOwner != null) {
 					try {
-						dlgImageSize.SetSize(decompressedData, LogoSize.Empty);
+						dlgImageSize.SetBuffer(decompressedData, LogoSize.Empty);
 						if (dlgImageSize.ShowDialog(dialogOwner) == DialogResult.OK) {
-							sizesDict.Add(blockLength, dlgImageSize.LogoSize);
+							sizesDict.Add(blockLength, dlgImageSize.SelectedSize);
 						} else {
 							ignoredSizes.Add(blockLength);
 						}
@@ -620,9 +630,9 @@ namespace LogoBuilder
 				if (dialogOwner != null) {
 					// For a raw logo file the whole file length is used as the size key.
 					if (!sizesDict.ContainsKey(totalLength)) {
-						dlgImageSize.SetSize(File.ReadAllBytes(fileName), LogoSize.Empty);
+						dlgImageSize.SetBuffer(File.ReadAllBytes(fileName), LogoSize.Empty);
 						if (dlgImageSize.ShowDialog(dialogOwner) == DialogResult.OK)
-							sizesDict.Add(totalLength, dlgImageSize.LogoSize);
+							sizesDict.Add(totalLength, dlgImageSize.SelectedSize);
 						else
 							throw new Exception(rLoc.GetString("strImageSizeNotSetted"));
 					}
@@ -635,6 +645,11 @@ namespace LogoBuilder
 					return StreamToImage(reader, sizesDict[totalLength]);
 				}
 			}
+		}
+
+		public static void UnpackBootLogo(Image image, string fileName, ImageFormat format)
+		{
+			image.Save(fileName, format);
 		}
 
 		public static void ImageToBootLogo(Image image, string bootLogoFileName, ProgressHadler progressHadler)

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Ionic.Utils;
 using LogoBuilder;
 using LogoBuilder.Properties;
+using Tips;
 
 namespace LogoBuilder
 {
@@ -28,7 +29,7 @@ namespace LogoBuilder
             InitTips();
             SetVersion();
 
-            Localizer.Localize(rLoc, this);
+            LogoProject.Init(rLoc, this);
         }
 
         /// <summary>
@@ -75,9 +76,9 @@ namespace LogoBuilder
         #region PictureBox
 
         /// <summary>
-        /// Rebuilds the previews from LogoProject.BlockList. Only lines containing "\r" with at
-        /// least three space-separated fields are used: file name, width, height and an optional
-        /// fourth integer that defaults to 2 when absent or not a number.
+        /// Rebuilds the previews from LogoProject.BlockList. Only image lines with at least three
+        /// space-separated fields are used: file name, width, height and an optional fourth
+        /// integer that defaults to 2 when absent or not a number.
         /// </summary>
         private void FillPictureBoxesList()
         {
@@ -90,10 +91,10 @@ namespace LogoBuilder
 
                 for (int i = 0; i < LogoProject.BlockList.Count; i++)
                 {
-                    if (LogoProject.BlockList[i].Contains("\r"))
+                    if (LogoProject.BlockList[i].StartsWith(LogoProject.ImagePrefix))
                     {
-                        // Example: "logo.bmp 320 480\r" gives name "logo.bmp", width 320, height
-                        // 480 and the default 2.
+                        // Example: "image:img1.png 320 480" gives name "img1.png", width 320,
+                        // height 480 and the default 2.
                         var strarr = LogoProject.BlockList[i].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (strarr.Length >= 3)
                         {
@@ -107,9 +108,9 @@ namespace LogoBuilder
                                 mapped = 2;
                             }
                             var ls = new LogoSize(Convert.ToInt32(strarr[1]), Convert.ToInt32(strarr[2]), mapped);
-                            // The file name is the first field with its trailing "\r" trimmed,
-                            // resolved inside the project folder.
-                            var pb = new ImagePreviewControl(ls, Path.Combine(LogoProject.ProjectPath, strarr[0].Trim("\r".ToCharArray())));
+                            // The file name is the first field without the image prefix, resolved
+                            // inside the project folder.
+                            var pb = new ImagePreviewControl(ls, Path.Combine(LogoProject.ProjectPath, strarr[0].Substring(LogoProject.ImagePrefix.Length)));
                             pb.Name = @"#" + (i + 1);
                             pb.MinimumSize = new Size(76, 135);
                             pb.Location = new Point(0, i);
@@ -147,7 +148,7 @@ namespace LogoBuilder
             LogoSize defaultImageSize = e.DefaultImageSize;
             try
             {
-                LogoProject.SetImageProperty(num, defaultImageSize, true);
+                LogoProject.ChangeImageSize(num, defaultImageSize, true);
                 s.DefaultImageSize = defaultImageSize;
                 var result = s.LoadAndCheckImg();
             }
@@ -186,13 +187,13 @@ namespace LogoBuilder
         private void LoadSettings()
         {
             ofdLogoBin.InitialDirectory = Settings.Default.OriginalFileName;
-            ofdLogoBin.FileName = Settings.Default.LastFileName;
+            ofdLogoBin.FileName = Settings.Default.LastOpenedLogo;
 
         }
 
         /// <summary>
         /// The boot-logo file is chosen before the target folder, so cancelling either dialog
-        /// leaves the current project untouched. Settings are stored only when LogoProject.Create
+        /// leaves the current project untouched. Settings are stored only when LogoProject.CreateProject
         /// reports success.
         /// </summary>
         private void btnCreate_Click(object sender, EventArgs e)
@@ -210,7 +211,7 @@ namespace LogoBuilder
             bool flag = false;
             try
             {
-                flag = LogoProject.Create(ofdLogoBin.FileName, folderBrowserDialog.SelectedPath, PackingProjectProgressHadler);
+                flag = LogoProject.CreateProject(ofdLogoBin.FileName, folderBrowserDialog.SelectedPath, PackingProjectProgressHadler);
             }
             catch (Exception exception)
             {
@@ -229,7 +230,7 @@ namespace LogoBuilder
             if (flag)
             {
                 Settings.Default.OriginalFileName = ofdLogoBin.InitialDirectory;
-                Settings.Default.LastFileName = ofdLogoBin.FileName;
+                Settings.Default.LastOpenedLogo = ofdLogoBin.FileName;
                 AfterProjectCreated();
             }
         }
@@ -284,7 +285,7 @@ namespace LogoBuilder
                 {
                     ClearProject();
                     string path = ofd.SelectedPath;
-                    if (LogoProject.Open(path))
+                    if (LogoProject.OpenProject(path))
                         AfterProjectCreated();
                 }
             }
@@ -398,7 +399,7 @@ namespace LogoBuilder
                     try
                     {
                         IntProgressHadler packingProjectProgressHadler = PackingProjectProgressHadler;
-                        LogoProject.Pack(packingProjectProgressHadler, Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN));
+                        LogoProject.PackProject(packingProjectProgressHadler, Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN));
                     }
                     catch (Exception exception)
                     {
@@ -410,10 +411,9 @@ namespace LogoBuilder
                     }
                     try
                     {
-                        // File.Copy without overwrite fails if flash.pnf already exists; that case
-                        // ends in the second error message.
+                        // flash.pnf from an earlier pack is overwritten.
                         File.Copy(Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN),
-                            Path.Combine(LogoProject.ProjectPath, "flash.pnf"));
+                            Path.Combine(LogoProject.ProjectPath, "flash.pnf"), true);
                     }
                     catch (Exception exception2)
                     {
@@ -440,6 +440,13 @@ namespace LogoBuilder
             ReOpenProject();
         }
 
+        private void ReOpenProject()
+        {
+            string path = Settings.Default.LastProjectPath;
+            if (!string.IsNullOrEmpty(path) && LogoProject.OpenProject(path))
+                AfterProjectCreated();
+        }
+
         private void pbTips_Click(object sender, EventArgs e)
         {
             TipsHelper.ShowTips(this);
@@ -455,7 +462,7 @@ namespace LogoBuilder
         {
             try
             {
-                GlobalConfig.Save();
+                LogoProject.SaveSettings();
             }
             catch (Exception exception)
             {
@@ -523,10 +530,10 @@ namespace LogoBuilder
             ProgressHadler handler = null;
             try
             {
-                var img = FileHelpers.LoadImage(fileName);
-                var s = Settings.Default.LastBootLogoPath;
+                var img = LogoProject.ImageFromFile(fileName);
+                var s = Settings.Default.LastSavedBootLogo;
 
-                if (FileHelpers.IsEmty(s))
+                if (string.IsNullOrEmpty(s))
                 {
                     saveFileDialog1.InitialDirectory = LogoProject.ProjectPath;
                     saveFileDialog1.FileName = Res.BOOTLOGOFILE;
@@ -543,14 +550,14 @@ namespace LogoBuilder
                     SetProgressState(true);
                     // DoEvents lets the progress bar repaint during the save; the controls are
                     // disabled by SetProgressState, so clicks cannot start a second job.
-                    img.SaveToFile(saveFileDialog1.FileName,
+                    LogoProject.ImageToBootLogo(img, saveFileDialog1.FileName,
                         handler ?? (handler = (percent) =>
                         {
                             progressBar1.Value = percent;
                             // free message queue
                             System.Windows.Forms.Application.DoEvents();
                         }));
-                    Settings.Default.LastBootLogoPath = saveFileDialog1.FileName;
+                    Settings.Default.LastSavedBootLogo = saveFileDialog1.FileName;
                     Settings.Default.Save();
                 }
             }
@@ -574,7 +581,7 @@ namespace LogoBuilder
         }
 
         /// <summary>
-        /// A null result from LoadBootLogo ends the command quietly without asking where to save.
+        /// A null result from BootLogoToImage ends the command quietly without asking where to save.
         /// </summary>
         private void btnOpenBootLogo_Click(object sender, EventArgs e)
         {
@@ -582,7 +589,7 @@ namespace LogoBuilder
             {
                 if (ofdBootLogo.ShowDialog(this) == DialogResult.OK)
                 {
-                    var img = FileHelpers.LoadBootLogo(ofdBootLogo.FileName);
+                    var img = LogoProject.BootLogoToImage(ofdBootLogo.FileName);
                     if (img == null)
                         return;
                     saveFileDialog1.InitialDirectory = LogoProject.ProjectPath;
@@ -590,7 +597,7 @@ namespace LogoBuilder
                     if (saveFileDialog1.ShowDialog(this) == DialogResult.OK)
                     {
                         LogoProject.UnpackBootLogo(
-                            img, saveFileDialog1.FileName, GlobalConfig.GetPalette());
+                            img, saveFileDialog1.FileName, System.Drawing.Imaging.ImageFormat.Png);
                     }
                 }
             }

@@ -56,39 +56,43 @@ namespace LogoBuilder
         static private int errCode;
 
         /// <summary>
-        /// Switches: -u unpacks file arg1 into folder arg2, -p packs folder arg1 into file arg2,
-        /// -unpack writes boot logo arg1 as an image at arg2, -bootlogo turns image arg1 into a
-        /// boot logo at arg2.
+        /// Switches: -u (unpack) unpacks file arg1 into folder arg2, -p (pack) packs folder arg1 into
+        /// file arg2, -unpack (bl2img) writes boot logo arg1 as an image at arg2, -bootlogo (img2bl)
+        /// turns image arg1 into a boot logo at arg2.
         /// </summary>
         static private void RunArgs(string command, string arg1, string arg2)
         {
             try
             {
-                Ionic.Utils.Localizer.Localize(new System.Resources.ResourceManager(@"LogoBuilder.Res.Form",
+                LogoProject.Init(new System.Resources.ResourceManager(@"LogoBuilder.Res.Form",
                     typeof(MainForm).Assembly), null);
                 switch (command)
                 {
                     case "-u":
+                    case "unpack":
                         {
-                            var res = LogoProject.Create(arg1, arg2, null);
+                            var res = LogoProject.CreateProject(arg1, arg2, null);
                             break;
                         }
                     case "-p":
+                    case "pack":
                         {
-                            LogoProject.Open(arg1);
-                            LogoProject.Pack(null, arg2);
+                            LogoProject.OpenProject(arg1);
+                            LogoProject.PackProject(null, arg2);
                         }
                         break;
                     case "-unpack":
+                    case "bl2img":
                         {
-                            var img = FileHelpers.LoadBootLogo(arg1);
-                            LogoProject.UnpackBootLogo(img, arg2, GlobalConfig.GetPalette());
+                            var img = LogoProject.BootLogoToImage(arg1);
+                            LogoProject.UnpackBootLogo(img, arg2, System.Drawing.Imaging.ImageFormat.Png);
                         }
                         break;
                     case "-bootlogo":
+                    case "img2bl":
                         {
-                            var img = FileHelpers.LoadImage(arg1);
-                            img.SaveToFile(arg2, null);
+                            var img = LogoProject.ImageFromFile(arg1);
+                            LogoProject.ImageToBootLogo(img, arg2, null);
                         }
                         break;
                     default:

@@ -35,8 +35,8 @@ namespace LogoBuilder
             try
             {
                 this.cbColorDepths.Items.Clear();
-                this.cbColorDepths.Items.Add(new ColorDepthItem("8-bit", 2));
-                this.cbColorDepths.Items.Add(new ColorDepthItem("16-bit (RGB565)", 4));
+                this.cbColorDepths.Items.Add(new ColorDepthItem("16-bit (RGB565)", 2));
+                this.cbColorDepths.Items.Add(new ColorDepthItem("32-bit (ARGB)", 4));
                 this.cbColorDepths.SelectedItem = this.cbColorDepths.Items[Settings.Default.LastColorDepthIndex];
             }
             finally
