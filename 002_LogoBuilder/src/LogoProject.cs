@@ -260,7 +260,8 @@ namespace LogoBuilder
 					int[] arr = new int[count];
 					Marshal.Copy(imgbmp, arr, 0, count);
 					for (int i = 0; i < count; i++) {
-						if (progress != null)
+						// Progress is reported once a percent, not once a pixel.
+						if (progress != null && (i == 0 || 100 * i / count != 100 * (i - 1) / count))
 							progress(100 * i / count);
 						if (colorDepth == 2) {
 							writer.Write(IntToColor16(arr[i]));
