@@ -193,8 +193,8 @@ namespace LogoBuilder
 
         /// <summary>
         /// The boot-logo file is chosen before the target folder, so cancelling either dialog
-        /// leaves the current project untouched. Settings are stored only when LogoProject.CreateProject
-        /// reports success.
+        /// leaves the current project untouched. Settings are stored only when
+        /// LogoProject.CreateProject reports success.
         /// </summary>
         private void btnCreate_Click(object sender, EventArgs e)
         {
