@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace logo
 {
@@ -18,14 +19,16 @@ namespace logo
                 string argList = "";
                 foreach (string argument in args)
                 {
-                    // An argument holding a space or tab is wrapped in quotes so the companion
-                    // tool still reads it as one argument.
-                    if (argument.Contains(" ") || argument.Contains("\t"))
+                    // An argument holding a space, tab or quote is wrapped in quotes so the
+                    // companion tool still reads it as one argument; its quotes, and the
+                    // backslashes before them or at its end, are escaped.
+                    if (argument.Contains(" ") || argument.Contains("\t") || argument.Contains("\""))
                     {
                         // Every non-empty argument, including the first, gets a leading space, so
                         // "unpack", "C:\a b", "out" gives: unpack "C:\a b" out, with one space in
                         // front.
-                        argList = string.Format("{0}{2}\"{1}\"", argList, argument, (string.IsNullOrEmpty(argument) ? "" : " "));
+                        argList = string.Format("{0}{2}\"{1}\"", argList,
+                            Regex.Replace(Regex.Replace(argument, "(\\\\*)\"", "$1$1\\\""), "(\\\\+)$", "$1$1"), (string.IsNullOrEmpty(argument) ? "" : " "));
                     }
                     else
                     {

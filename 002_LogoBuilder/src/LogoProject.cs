@@ -273,9 +273,8 @@ namespace LogoBuilder
 					bitmap.UnlockBits(data);
 				}
 			} finally {
-				// The copy is disposed only when the caller passed a non-Bitmap. A Bitmap in
-				// another format is converted but its copy is never disposed here.
-				if (!(img is Bitmap))
+				// The copy made above is disposed; the caller's image is left to the caller.
+				if (bitmap != img)
 					bitmap.Dispose();
 			}
 		}
@@ -283,11 +282,9 @@ namespace LogoBuilder
 		internal static Image ImageFromFile(string fileName)
 		{
 			Image imgResult;
-			// Image.FromStream needs its stream to stay open while the image is in use. This image
-			// is only read later through the Bitmap copy made in ImageToStream.
-			using (FileStream stream = File.OpenRead(fileName)) {
-				imgResult = Image.FromStream(stream);
-			}
+			// Image.FromStream needs its stream to stay open while the image is in use, so the file
+			// is read into a memory stream that lives as long as the image and the file stays free.
+			imgResult = Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
 			return imgResult;
 		}
 
@@ -428,6 +425,7 @@ namespace LogoBuilder
 				// ExtractColorDepth read it back by splitting on spaces.
 				BlockList.Add(String.Format("{0}{1} {2} {3} {4}", ImagePrefix, imgName, img.Width, img.Height, logoSize.ColorDepth));
 				img.Save(Path.Combine(ProjectPath, imgName), ImageFormat.Png);
+				img.Dispose();
 			}
 		}
 
@@ -513,7 +511,7 @@ namespace LogoBuilder
 			MakeZip(logoPath, null, resultZipPath);
 			string successTitle = rLoc.GetString("strUpdateZipCreated") ?? "Flashable {0} created";
 			if (dialogOwner != null)
-				MessageBox.Show(dialogOwner, String.Format(successTitle, ProjectPath));
+				MessageBox.Show(dialogOwner, String.Format(successTitle, resultZipPath));
 		}
 
 		private static void MakeZip(string logoPath, string scriptAddr, string resultZipPath)
@@ -669,10 +667,12 @@ namespace LogoBuilder
 				// The current picture is turned back into raw pixel data and read again with the
 				// new dimensions. The bytes are reinterpreted, not scaled, so the total pixel data
 				// must cover the new size.
-				ImageToStream(writer, ImageFromFile(filename), ExtractColorDepth(BlockList[blockInd]));
+				using (Image img = ImageFromFile(filename))
+					ImageToStream(writer, img, ExtractColorDepth(BlockList[blockInd]));
 				stream.Seek(0, SeekOrigin.Begin);
-				using (BinaryReader reader = new BinaryReader(stream)) {
-					StreamToImage(reader, newSize).Save(Path.Combine(ProjectPath, filename), ImageFormat.Png);
+				using (BinaryReader reader = new BinaryReader(stream))
+				using (Bitmap img = StreamToImage(reader, newSize)) {
+					img.Save(Path.Combine(ProjectPath, filename), ImageFormat.Png);
 				}
 			}			
 			// The line is rebuilt from the block index, matching the name given when the project

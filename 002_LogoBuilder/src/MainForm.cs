@@ -57,7 +57,7 @@ namespace LogoBuilder
                 typeof(System.Reflection.AssemblyFileVersionAttribute), true);
             if (attributes.Length > 0)
             {
-                Text = @" v" + ((System.Reflection.AssemblyFileVersionAttribute)attributes[0]).Version;
+                Text += @" v" + ((System.Reflection.AssemblyFileVersionAttribute)attributes[0]).Version;
             }
         }
 

@@ -163,7 +163,10 @@ namespace LogoBuilder
                                 this.SelectedSize.Area,
                                 this.SelectedSize.AspectRatio,
                                 this.SelectedSize.ColorDepth * 8);
+            System.Drawing.Image old = this.pictureBox1.Image;
             this.pictureBox1.Image = new LogoImage(this.buf, this.SelectedSize);
+            if (old != null)
+                old.Dispose();
         }
 
         private void cbColorDepths_SelectedIndexChanged(object sender, EventArgs e)
