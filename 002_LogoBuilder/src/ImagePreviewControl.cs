@@ -49,10 +49,7 @@ namespace LogoBuilder
             pictureBox1.Image = null;
             bool exists = File.Exists(fileName);
             if (exists)
-            {
-                using (Image image = LogoProject.ImageFromFile(fileName))
-                    pictureBox1.Image = new Bitmap(image);
-            }
+                pictureBox1.Image = LogoProject.ImageFromFile(fileName);
             if (old != null)
                 old.Dispose();
 
