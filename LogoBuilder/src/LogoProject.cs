@@ -123,7 +123,7 @@ namespace LogoBuilder
 				using (writer = new StreamWriter(outs)) {
 					foreach (LogoSize size in sizesDict.Values)
 						writer.WriteLine(size);
-				};
+				}
 
 				string ignoredPath = Path.Combine(dirPath, IgnoredFileName);
 				using (outs = new FileStream(ignoredPath, FileMode.Create))
@@ -172,7 +172,7 @@ namespace LogoBuilder
 					}
 				}
 			} catch (Exception ex) {
-				DialogResult res = MessageBox.Show(dialogOwner, ExceptionHelper.GetExceptionMessage(ex),
+				MessageBox.Show(dialogOwner, ExceptionHelper.GetExceptionMessage(ex),
 					rLoc.GetString("strLogoLoadError") ?? "Sizes load error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
@@ -212,16 +212,16 @@ namespace LogoBuilder
 				// Pixels are 32bpp ARGB, so Stride*Height/4 is the pixel count, one int per pixel,
 				// read in order from the logo data.
 				int count = Math.Abs(data.Stride) * bitmap.Height / 4;
-				int[] arr = new int[count];
+				int[] pixels = new int[count];
 				for (int i = 0; i < count; i++) {
 					if (logoSize.ColorDepth == 2) {
-						arr[i] = Color16ToInt(reader.ReadUInt16());
+						pixels[i] = Color16ToInt(reader.ReadUInt16());
 					} else if (logoSize.ColorDepth == 4) {
-						arr[i] = reader.ReadInt32();
+						pixels[i] = reader.ReadInt32();
 					}
 				}
 
-				Marshal.Copy(arr, 0, imgbmp, count);
+				Marshal.Copy(pixels, 0, imgbmp, count);
 			} finally {
 				bitmap.UnlockBits(data);
 			}
@@ -257,16 +257,16 @@ namespace LogoBuilder
 				try {
 					IntPtr imgbmp = data.Scan0;
 					int count = Math.Abs(data.Stride) * bitmap.Height / 4;
-					int[] arr = new int[count];
-					Marshal.Copy(imgbmp, arr, 0, count);
+					int[] pixels = new int[count];
+					Marshal.Copy(imgbmp, pixels, 0, count);
 					for (int i = 0; i < count; i++) {
 						// Progress is reported once a percent, not once a pixel.
 						if (progress != null && (i == 0 || 100 * i / count != 100 * (i - 1) / count))
 							progress(100 * i / count);
 						if (colorDepth == 2) {
-							writer.Write(IntToColor16(arr[i]));
+							writer.Write(IntToColor16(pixels[i]));
 						} else if (colorDepth == 4) {
-							writer.Write(arr[i]);
+							writer.Write(pixels[i]);
 						}
 					}
 				} finally {
@@ -281,11 +281,9 @@ namespace LogoBuilder
 
 		internal static Image ImageFromFile(string fileName)
 		{
-			Image imgResult;
 			// Image.FromStream needs its stream to stay open while the image is in use, so the file
 			// is read into a memory stream that lives as long as the image and the file stays free.
-			imgResult = Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
-			return imgResult;
+			return Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
 		}
 
 		public static bool CreateProject(string logoFileName, string path, IntProgressHadler progressHadler)
@@ -339,9 +337,9 @@ namespace LogoBuilder
 				ErrorCode = 3;
 				throw new Exception(rLoc.GetString("strLogoDecExtBroken"));
 			}
-			int[] arr = new int[count];
+			int[] offsets = new int[count];
 			for (int i = 0; i < count; i++) {
-				arr[i] = (int)readerLogo.ReadUInt32();
+				offsets[i] = (int)readerLogo.ReadUInt32();
 			}
 			for (int i = 0; i < count; i++) {
 				if (progressHadler != null)
@@ -350,11 +348,11 @@ namespace LogoBuilder
 				// bitmaps before the next one is read.
 				GC.Collect();
 
-				readerLogo.BaseStream.Seek(HeaderSize + arr[i], SeekOrigin.Begin);
+				readerLogo.BaseStream.Seek(HeaderSize + offsets[i], SeekOrigin.Begin);
 				// Blocks are stored back to back, so each block runs up to the next offset; the
 				// last block ends at dataLen. Example: offsets 20, 500 and dataLen 900 give sizes
 				// 480 and 400.
-				int blockSize = (i < count - 1) ? arr[i + 1] - arr[i] : dataLen - arr[i];
+				int blockSize = (i < count - 1) ? offsets[i + 1] - offsets[i] : dataLen - offsets[i];
 				using (MemoryStream stream = new MemoryStream(readerLogo.ReadBytes(blockSize)))
 					DecompressBlock(stream);
 			}
@@ -443,8 +441,7 @@ namespace LogoBuilder
 				Ionic.Zlib.ZlibStream dc = new Ionic.Zlib.ZlibStream(outputStream, Ionic.Zlib.CompressionMode.Decompress, Ionic.Zlib.CompressionLevel.BestCompression, true);
 				dc.Write(compressedBytes, 0, compressedBytes.Length);
 				dc.Close();
-				byte[] decompressedBytes = outputStream.ToArray();
-				return decompressedBytes;
+				return outputStream.ToArray();
 			}
 		}
 
@@ -487,17 +484,17 @@ namespace LogoBuilder
 				// rest of the header is kept as it was. This matches CreateProjectReadHeader,
 				// which reads the length from that position.
 				writer.Write(header, 0, 4);
-				writer.Write((int)dataLen);
+				writer.Write(dataLen);
 				writer.Write(header, 8, 504);
-				writer.Write((int)BlockList.Count);
-				writer.Write((int)dataLen);
+				writer.Write(BlockList.Count);
+				writer.Write(dataLen);
 
 				int ptr = 0;
 				for (int i = 0; i < BlockList.Count; i++) {
 					// Offsets count from the start of the data, just past the 512-byte header. The
 					// first block follows the count field, the dataLen field and one 4-byte offset
 					// per block. Example: with 3 blocks the first offset is 8+12 = 20.
-					writer.Write((int)8 + BlockList.Count * 4 + ptr);
+					writer.Write(8 + BlockList.Count * 4 + ptr);
 					ptr += blocks[i].Length;
 				}
 
@@ -518,17 +515,17 @@ namespace LogoBuilder
 		{
 			Assembly asm = Assembly.GetAssembly(typeof(LogoProject));
 			using (ZipFile zip = ZipFile.Read(asm.GetManifestResourceStream("LogoBuilder.Resources.update.zip"))) {
-				ZipEntry e = zip.AddFile(logoPath, "");
+				zip.AddFile(logoPath, "");
 				if (!String.IsNullOrEmpty(scriptAddr)) {
 					Stream stream = asm.GetManifestResourceStream(scriptAddr);
 					zip.AddEntry("META-INF/com/google/android/updater-script", stream);
 				}
-				string updaterscript = Path.Combine(ProjectPath, "updater-script");
+				string updaterscript = Path.Combine(ProjectPath, UpdaterScriptName);
 				if (File.Exists(updaterscript))
 					zip.AddFile(updaterscript, @"META-INF/com/google/android/");
-				string uscript = Path.Combine(ProjectPath, "update-binary");
-				if (File.Exists(uscript)) {
-					ZipEntry en = zip.AddFile(uscript, @"META-INF/com/google/android/");
+				string updateBinary = Path.Combine(ProjectPath, UpdateBinaryName);
+				if (File.Exists(updateBinary)) {
+					zip.AddFile(updateBinary, @"META-INF/com/google/android/");
 				}
 
 				zip.Save(resultZipPath);
@@ -613,7 +610,7 @@ namespace LogoBuilder
 				// Only the bytes from the current position to the end are compressed.
 				int sLen = (int)(source.Length - source.Position);
 				byte[] sArr = new byte[sLen];
-				int r = source.Read(sArr, 0, sLen);
+				source.Read(sArr, 0, sLen);
 
 				using (Stream dc = new Ionic.Zlib.ZlibStream(outputStream, Ionic.Zlib.CompressionMode.Compress, Ionic.Zlib.CompressionLevel.BestCompression, true)) {
 					dc.Write(sArr, 0, sLen);
@@ -672,7 +669,7 @@ namespace LogoBuilder
 				stream.Seek(0, SeekOrigin.Begin);
 				using (BinaryReader reader = new BinaryReader(stream))
 				using (Bitmap img = StreamToImage(reader, newSize)) {
-					img.Save(Path.Combine(ProjectPath, filename), ImageFormat.Png);
+					img.Save(filename, ImageFormat.Png);
 				}
 			}			
 			// The line is rebuilt from the block index, matching the name given when the project
@@ -720,7 +717,7 @@ namespace LogoBuilder
 					min = abs;
 					// This is Width/Height of the stored size whose pixel count is closest to
 					// sizeMult. An exact match stops the search.
-					ratio = 1 * kv.Value.Width / (double)kv.Value.Height;
+					ratio = kv.Value.Width / (double)kv.Value.Height;
 					if (abs == 0)
 						break;
 				}
