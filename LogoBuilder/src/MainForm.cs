@@ -98,16 +98,10 @@ namespace LogoBuilder
                         var strarr = LogoProject.BlockList[i].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (strarr.Length >= 3)
                         {
-                            int mapped;
-                            if (strarr.Length > 3 && Int32.TryParse(strarr[3], out mapped))
-                            {
-                                ;
-                            }
-                            else
-                            {
-                                mapped = 2;
-                            }
-                            var ls = new LogoSize(Convert.ToInt32(strarr[1]), Convert.ToInt32(strarr[2]), mapped);
+                            int colorDepth;
+                            if (strarr.Length <= 3 || !Int32.TryParse(strarr[3], out colorDepth))
+                                colorDepth = 2;
+                            var ls = new LogoSize(Convert.ToInt32(strarr[1]), Convert.ToInt32(strarr[2]), colorDepth);
                             // The file name is the first field without the image prefix, resolved
                             // inside the project folder.
                             var pb = new ImagePreviewControl(ls, Path.Combine(LogoProject.ProjectPath, strarr[0].Substring(LogoProject.ImagePrefix.Length)));
@@ -138,23 +132,23 @@ namespace LogoBuilder
         /// </summary>
         private void PictureBoxOnDefaultImageSizeChanged(object sender, SizeEventHandlerArgs e)
         {
-            if (!(sender is ImagePreviewControl s))
+            if (!(sender is ImagePreviewControl preview))
                 return;
 
-            var num = (int)s.Tag;
+            var blockIndex = (int)preview.Tag;
             // Guards against an index left over after the block list shrank.
-            if (num >= LogoProject.BlockList.Count)
+            if (blockIndex >= LogoProject.BlockList.Count)
                 return;
             LogoSize defaultImageSize = e.DefaultImageSize;
             try
             {
-                LogoProject.ChangeImageSize(num, defaultImageSize, true);
-                s.DefaultImageSize = defaultImageSize;
-                var result = s.LoadAndCheckImg();
+                LogoProject.ChangeImageSize(blockIndex, defaultImageSize, true);
+                preview.DefaultImageSize = defaultImageSize;
+                preview.LoadAndCheckImg();
             }
             catch (Exception exception)
             {
-                DialogResult result = MessageBox.Show(exception.Message);
+                MessageBox.Show(exception.Message);
             }
         }
 
@@ -208,26 +202,25 @@ namespace LogoBuilder
             ClearProject();
 
             SetProgressState(true);
-            bool flag = false;
+            bool created = false;
             try
             {
-                flag = LogoProject.CreateProject(ofdLogoBin.FileName, folderBrowserDialog.SelectedPath, PackingProjectProgressHadler);
+                created = LogoProject.CreateProject(ofdLogoBin.FileName, folderBrowserDialog.SelectedPath, PackingProjectProgressHadler);
             }
             catch (Exception exception)
             {
                 // The localized text takes precedence; the literal is used only when the resource
                 // lookup returns null.
-                string str = rLoc.GetString("Error") ??
-                             @"При создании файлов произошла ошибка:";
-                DialogResult result =
-                    RTLMessageBox.Show(this, str + exception.Message,
-                        rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                string text = rLoc.GetString("Error") ??
+                              @"При создании файлов произошла ошибка:";
+                RTLMessageBox.Show(this, text + exception.Message,
+                    rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             finally
             {
                 SetProgressState(false);
             }
-            if (flag)
+            if (created)
             {
                 Settings.Default.OriginalFileName = ofdLogoBin.InitialDirectory;
                 Settings.Default.LastOpenedLogo = ofdLogoBin.FileName;
@@ -277,25 +270,24 @@ namespace LogoBuilder
 
         private void btnOpen_Click(object sender, EventArgs e)
         {
-            var ofd = CreateFolderBrowserDialog(rLoc.GetString("DescOpen"), false);
+            var folderBrowserDialog = CreateFolderBrowserDialog(rLoc.GetString("DescOpen"), false);
 
             try
             {
-                if (ofd.ShowDialog(this) == DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog(this) == DialogResult.OK)
                 {
                     ClearProject();
-                    string path = ofd.SelectedPath;
+                    string path = folderBrowserDialog.SelectedPath;
                     if (LogoProject.OpenProject(path))
                         AfterProjectCreated();
                 }
             }
             catch (Exception exception)
             {
-                string str = rLoc.GetString("Error2") ??
-                             @"Возникла ошибка при открытии проекта:";
-                DialogResult result =
-                    RTLMessageBox.Show(str + exception.Message,
-                        rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                string text = rLoc.GetString("Error2") ??
+                              @"Возникла ошибка при открытии проекта:";
+                RTLMessageBox.Show(text + exception.Message,
+                    rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -312,7 +304,7 @@ namespace LogoBuilder
                 return;
             btnOpenFolder.Visible = true;
             FillPictureBoxesList();
-            bool result = RefreshImages();
+            RefreshImages();
             CreateFileSystemWatcher();
         }
 
@@ -346,7 +338,7 @@ namespace LogoBuilder
             this.fileSystemWatcher.Renamed -= new RenamedEventHandler(this.OnFileSystemChanged);
             this.fileSystemWatcher.Deleted -= new FileSystemEventHandler(this.OnFileSystemChanged);
             var fsw = this.fileSystemWatcher;
-            var ar = BeginInvoke(new MethodInvoker(fsw.Dispose), new object[] { (AsyncCallback)(param0 => { }), null });
+            BeginInvoke(new MethodInvoker(fsw.Dispose), new object[] { (AsyncCallback)(asyncResult => { }), null });
             this.fileSystemWatcher = null;
         }
 
@@ -357,11 +349,10 @@ namespace LogoBuilder
         /// </summary>
         private void OnFileSystemChanged(object sender, FileSystemEventArgs fileSystemEventArgs)
         {
-            MethodInvoker mi = null;
             try
             {
                 System.Threading.Thread.Sleep(500); // delay...
-                BeginInvoke(mi ?? (mi = (delegate { RefreshImages(); })));
+                BeginInvoke(new MethodInvoker(delegate { RefreshImages(); }));
             }
             catch { }
         }
@@ -398,8 +389,7 @@ namespace LogoBuilder
                 {
                     try
                     {
-                        IntProgressHadler packingProjectProgressHadler = PackingProjectProgressHadler;
-                        LogoProject.PackProject(packingProjectProgressHadler, Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN));
+                        LogoProject.PackProject(PackingProjectProgressHadler, Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN));
                     }
                     catch (Exception exception)
                     {
@@ -415,11 +405,11 @@ namespace LogoBuilder
                         File.Copy(Path.Combine(LogoProject.ProjectPath, Res.FLASHBIN),
                             Path.Combine(LogoProject.ProjectPath, "flash.pnf"), true);
                     }
-                    catch (Exception exception2)
+                    catch (Exception exception)
                     {
-                        string text2 = rLoc.GetString("Error4") ??
-                                       @"При изменении названия произошла ошибка:";
-                        RTLMessageBox.Show(this, text2 + exception2.Message,
+                        string text = rLoc.GetString("Error4") ??
+                                      @"При изменении названия произошла ошибка:";
+                        RTLMessageBox.Show(this, text + exception.Message,
                             rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
@@ -527,21 +517,20 @@ namespace LogoBuilder
         /// </summary>
         private void MakeBootLogo(string fileName)
         {
-            ProgressHadler handler = null;
             try
             {
                 var img = LogoProject.ImageFromFile(fileName);
-                var s = Settings.Default.LastSavedBootLogo;
+                var lastSavedBootLogo = Settings.Default.LastSavedBootLogo;
 
-                if (string.IsNullOrEmpty(s))
+                if (string.IsNullOrEmpty(lastSavedBootLogo))
                 {
                     saveFileDialog1.InitialDirectory = LogoProject.ProjectPath;
                     saveFileDialog1.FileName = Res.BOOTLOGOFILE;
                 }
                 else
                 {
-                    saveFileDialog1.InitialDirectory = Path.GetDirectoryName(s);
-                    saveFileDialog1.FileName = s;
+                    saveFileDialog1.InitialDirectory = Path.GetDirectoryName(lastSavedBootLogo);
+                    saveFileDialog1.FileName = lastSavedBootLogo;
                 }
 
                 if (saveFileDialog1.ShowDialog() == DialogResult.OK)
@@ -551,21 +540,21 @@ namespace LogoBuilder
                     // DoEvents lets the progress bar repaint during the save; the controls are
                     // disabled by SetProgressState, so clicks cannot start a second job.
                     LogoProject.ImageToBootLogo(img, saveFileDialog1.FileName,
-                        handler ?? (handler = (percent) =>
+                        percent =>
                         {
                             progressBar1.Value = percent;
                             // free message queue
                             System.Windows.Forms.Application.DoEvents();
-                        }));
+                        });
                     Settings.Default.LastSavedBootLogo = saveFileDialog1.FileName;
                     Settings.Default.Save();
                 }
             }
             catch (Exception ex)
             {
-                string text4 = rLoc.GetString("ErrorBootLogo") ??
-                               "Не удалось создать новый загрузчик:";
-                RTLMessageBox.Show(text4 + ex.Message,
+                string text = rLoc.GetString("ErrorBootLogo") ??
+                              "Не удалось создать новый загрузчик:";
+                RTLMessageBox.Show(text + ex.Message,
                     rLoc.GetString("Failure") ?? "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             finally
