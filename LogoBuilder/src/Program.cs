@@ -45,12 +45,12 @@ namespace LogoBuilder
 
         private static void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            var result = RTLMessageBox.Show(e.ExceptionObject.ToString(), @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            RTLMessageBox.Show(e.ExceptionObject.ToString(), @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
 
         private static void ApplicationOnThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            var result = RTLMessageBox.Show(e.Exception.ToString(), @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            RTLMessageBox.Show(e.Exception.ToString(), @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
 
         static private int errCode;
@@ -71,7 +71,7 @@ namespace LogoBuilder
                     case "-u":
                     case "unpack":
                         {
-                            var res = LogoProject.CreateProject(arg1, arg2, null);
+                            LogoProject.CreateProject(arg1, arg2, null);
                             break;
                         }
                     case "-p":

@@ -80,21 +80,21 @@ namespace LogoBuilder
                 }
                 else
                 {
-                    int ix;
+                    int colorDepth;
                     try
                     {
                         // This is a trial decode at 4 bytes per pixel with a near-square width. If
                         // the constructor throws, the depth falls back to 2; the image itself is
                         // discarded.
-                        LogoImage logoImage = new LogoImage(buffer, 4, 0, 0, (int)Math.Round(Math.Sqrt(buffer.Length / 2)));
-                        ix = 4;
+                        new LogoImage(buffer, 4, 0, 0, (int)Math.Round(Math.Sqrt(buffer.Length / 2)));
+                        colorDepth = 4;
                     }
                     catch
                     {
-                        ix = 2;
+                        colorDepth = 2;
                     }
 
-                    this.ColorDepth = ix;
+                    this.ColorDepth = colorDepth;
                     this.cbColorDepths.Enabled = true;
                 }
 
@@ -143,7 +143,7 @@ namespace LogoBuilder
             double smallestDifference = 100.0;
             for (int index = 0; index < this.sizes.Count; ++index)
             {
-                double area = 1.0 * this.sizes[index].Area;
+                double area = this.sizes[index].Area;
                 double difference = Math.Abs(
                     Math.Round(area / this.sizes[index].AspectRatio) - Math.Round(nearestSize));
                 if (difference < smallestDifference)
@@ -183,7 +183,7 @@ namespace LogoBuilder
 
             // The current size is read before InitSizes replaces the list, because SelectedSize
             // indexes the list by the slider position.
-            double currentSize = 1.0 * this.SelectedSize.Area / this.SelectedSize.AspectRatio;
+            double currentSize = this.SelectedSize.Area / this.SelectedSize.AspectRatio;
             this.InitSizes();
             this.FindNearestSize(currentSize);
         }
@@ -197,13 +197,13 @@ namespace LogoBuilder
             set
             {
                 // A size that is not in the list is ignored.
-                int num = this.sizes.LastIndexOf(value);
-                if (num < 0)
+                int index = this.sizes.LastIndexOf(value);
+                if (index < 0)
                     return;
                 this.tbSize.ValueChanged -= new EventHandler(this.tbSize_ValueChanged);
                 try
                 {
-                    this.tbSize.Value = num;
+                    this.tbSize.Value = index;
                     // The handler is called directly so the label and preview refresh even when
                     // the slider value does not change.
                     tbSize_ValueChanged(tbSize, EventArgs.Empty);
